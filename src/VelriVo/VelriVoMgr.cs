@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using System.Threading;
+using UnityEngine;
+
+namespace VelriVo
+{
+	public class VelriVoMgr
+	{
+		private static VelriVoMgr g_instance;
+
+		private List<XMByteLoader> m_Loaders = new List<XMByteLoader>();
+
+		private float m_time; 
+		private float m_threadTime;
+
+		private const int SLEEP_TIME = 16;
+
+		private Thread m_loaderThread;
+
+		public static VelriVoMgr GetInst()
+		{
+			if (g_instance == null)
+			{
+				g_instance = new VelriVoMgr();
+				g_instance.Init();
+			}
+			return g_instance;
+		}
+
+		private void Init()
+		{
+			m_time = Time.realtimeSinceStartup;
+			m_threadTime = Time.realtimeSinceStartup;
+		}
+
+		public void Update()
+		{
+
+			float lastTime = m_time;
+			m_time = Time.realtimeSinceStartup;
+			if (lastTime - m_threadTime > 1.0f)
+			{
+				StartThread();
+			}
+
+		}
+
+		private void StartThread()
+		{
+			if (m_loaderThread != null)
+			{
+				m_loaderThread.Abort();
+				m_loaderThread = null;
+			}
+
+			ThreadStart threadStart = new ThreadStart(OnThreadUpdate);
+			m_loaderThread = new Thread(threadStart);
+			m_loaderThread.IsBackground = true;
+			m_loaderThread.Start();
+		}
+		private void OnThreadUpdate()
+		{
+			while (true)
+			{
+				m_threadTime = m_time;
+				int count = m_Loaders.Count;
+
+				Thread.Sleep(SLEEP_TIME);
+			}
+		}
+	}
+}

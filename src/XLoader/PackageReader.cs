@@ -1,0 +1,72 @@
+using System.Text;
+using System.Collections.Generic;
+using System.IO;
+
+namespace XLoader
+{
+    public class PackageReader
+    {
+        private Stream m_stream;
+        private readonly UTF8Encoding encoding = new UTF8Encoding();
+
+        private byte[] m_intBytes = new byte[4];
+
+        public PackageReader(Stream stream)
+        {
+            m_stream = stream;
+        }
+
+        private List<PackageFile> m_mapFile = new List<PackageFile>();
+        public List<PackageFile> ReadFileHeads()
+        {
+            m_mapFile.Clear();
+            m_stream.Position = 0;
+            int fileCount = ReadInt();
+
+            PackageFile fileInfo;
+            List<PackageFile> mapFiles = m_mapFile;
+
+            for (int i = 0; i < fileCount; i++)
+            {
+                fileInfo = new PackageFile();
+                fileInfo.filePath = ReadString();
+                fileInfo.bytesOffset = ReadInt();
+                mapFiles.Add(fileInfo);
+            }
+            return mapFiles;
+        }
+
+        public string ReadString()
+        {
+            int stringByteLength = ReadInt();
+            byte[] stringBytes = new byte[stringByteLength];
+            m_stream.Read(stringBytes, 0, stringByteLength);
+
+            return encoding.GetString(stringBytes);
+        }
+
+        public byte[] ReadFile(int offset)
+        {
+            m_stream.Position = offset;
+            int fileByteLength = ReadInt();
+
+            byte[] fileBytes = new byte[fileByteLength];
+            m_stream.Read(fileBytes, 0, fileByteLength);
+
+            return fileBytes;
+
+        }
+
+        public int ReadInt()
+        {
+            byte[] intBytes = m_intBytes;
+            m_stream.Read(intBytes, 0, 4);
+            return (int)(intBytes[0] | intBytes[1] << 8 | intBytes[2] << 16 | intBytes[3] << 24);
+        }
+    }
+    public class PackageFile
+    {
+        public string filePath;
+        public int bytesOffset;
+    }
+}
