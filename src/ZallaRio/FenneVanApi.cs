@@ -12,10 +12,10 @@ namespace ZallaRio
         private static bool m_Send = true;
 
         /// <summary>
-        /// Epoch taken as 1970-01-01 08:00 local ticks, so with DateTime.Now the result is Unix
-        /// seconds only when the device is on UTC+8.
+        /// The Unix epoch in UTC ticks, so with DateTime.UtcNow the result is Unix seconds on any
+        /// device.
         /// </summary>
-        private static long UnixTimeTicks = new System.DateTime(1970, 1, 1, 8, 0, 0).Ticks;
+        private static long UnixTimeTicks = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks;
 
         /* 启动资源加载 */
         public const int APP_LAUNCH = 100;
@@ -23,13 +23,13 @@ namespace ZallaRio
         public const int DLL_VERSION_SUCCESS = 110;
         public const int DLL_SUCCESS = 111;
 
-        const string API = "https://stats.example/api/npm.php";
+        public static string API = "https://stats.example/api/npm.php";
 
         const int GameId = 1101;
 
         public static int GetTime()
         {
-            int time = (int)((System.DateTime.Now.Ticks - FenneVanApi.UnixTimeTicks) / System.TimeSpan.TicksPerSecond);
+            int time = (int)((System.DateTime.UtcNow.Ticks - FenneVanApi.UnixTimeTicks) / System.TimeSpan.TicksPerSecond);
             return time;
         }
 

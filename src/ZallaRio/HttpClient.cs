@@ -21,6 +21,7 @@ namespace ZallaRio
         string m_method = "POST"; //请求方式
         Dictionary<string, string> m_data; //发送数据
         HttpWebRequest m_httpRequest = null;
+        WebProxy m_proxy = null; //代理主机
 
         //构造函数
         public HttpClient(string url)
@@ -32,9 +33,8 @@ namespace ZallaRio
         //设置下代理主机
         public void SetWebProxy(string host, int port = 80)
         {
-            // Only valid while a request exists; m_httpRequest is created inside Send on a worker
-            // thread and cleared afterwards, so outside that window this throws.
-            m_httpRequest.Proxy = new WebProxy(host, port);
+            // Kept like the settings below and given to each request that Send makes.
+            m_proxy = new WebProxy(host, port);
         }
 
         /**
@@ -100,6 +100,10 @@ namespace ZallaRio
                     m_httpRequest.ContentType = m_contentType;
                     m_httpRequest.Method = m_method;
                     m_httpRequest.ServicePoint.Expect100Continue = false;
+                    if (m_proxy != null)
+                    {
+                        m_httpRequest.Proxy = m_proxy;
+                    }
                     //发送
                     if (data == null)
                     {
