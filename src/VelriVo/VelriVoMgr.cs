@@ -45,6 +45,22 @@ namespace VelriVo
 
 		}
 
+		public void AddLoader(XMByteLoader loader)
+		{
+			lock (m_Loaders)
+			{
+				m_Loaders.Add(loader);
+			}
+		}
+
+		public void RemoveLoader(XMByteLoader loader)
+		{
+			lock (m_Loaders)
+			{
+				m_Loaders.Remove(loader);
+			}
+		}
+
 		private void StartThread()
 		{
 			if (m_loaderThread != null)
@@ -63,7 +79,15 @@ namespace VelriVo
 			while (true)
 			{
 				m_threadTime = m_time;
-				int count = m_Loaders.Count;
+				lock (m_Loaders)
+				{
+					int count = m_Loaders.Count;
+					// 倒序: 完成的加载器在Update中移除自己
+					for (int i = count - 1; i >= 0; i--)
+					{
+						m_Loaders[i].Update();
+					}
+				}
 
 				Thread.Sleep(SLEEP_TIME);
 			}

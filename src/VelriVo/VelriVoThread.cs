@@ -35,9 +35,11 @@ namespace VelriVo
 		private bool m_supportBKT;
 		private bool m_keepAlive = true;
 		private byte[] m_fileDatas;
-		public void Load()
+		public void Load(string url, XMFileWriter fileWriter)
 		{
-
+			m_url = url;
+			m_fileWriter = fileWriter;
+			Run();
 		}
 
 		public bool IsFinish()
@@ -181,7 +183,7 @@ namespace VelriVo
 			m_downLoadSize = 0;
 
 			m_isLoading = true;
-
+			Download();
 		}
 
 		private void Download()
@@ -191,12 +193,13 @@ namespace VelriVo
 				m_fileDatas = new byte[m_fileSize];
 			}
 
-			byte[] dataBytes = new byte[1024];
+			byte[] dataBytes;
 			int result;
 			bool failed = false;
 			m_loadingState = VelriVoState.Loading;
 			do
 			{
+				dataBytes = XMBytesPool.GetBytes();
 				try
 				{
 					result = m_httpStream.Read(dataBytes, 0, dataBytes.Length);

@@ -12,12 +12,28 @@ namespace VelriVo
 
 		private string m_url;
 
+		private string m_savePath;
+
+		private Action<XMByteLoader> m_onLoadSuccess;
+
+		private Action<XMByteLoader> m_onLoadFail;
+
 		public void Load(string url, string savePath = null, Action<XMByteLoader> onLoadSuccess = null, Action<XMByteLoader> onLoadFail = null)
 		{
+			m_url = url;
+			m_savePath = savePath;
+			m_onLoadSuccess = onLoadSuccess;
+			m_onLoadFail = onLoadFail;
+			// 一个线程下载整个文件
+			m_loaderThreads[0] = new VelriVoThread();
+			m_loaderThreads[0].Load(url, m_fileWriter);
+			VelriVoMgr.GetInst().AddLoader(this);
 		}
 		public void Update()
 		{
-			int length = 0;
+			int length = m_loaderThreads.Length;
+			bool isFinish = true;
+			bool isError = false;
 			VelriVoThread thread;
 			for (int i = 0; i < length; i++)
 			{
@@ -25,10 +41,34 @@ namespace VelriVo
 				if (thread != null)
 				{
 					thread.Update();
+					isFinish = isFinish && thread.IsFinish();
+					isError = isError || thread.IsError();
 				}
 			}
 
 			m_fileWriter.Update();
+
+			if (!isFinish)
+			{
+				return;
+			}
+			VelriVoMgr.GetInst().RemoveLoader(this);
+			if (isError)
+			{
+				if (m_onLoadFail != null)
+				{
+					m_onLoadFail(this);
+				}
+				return;
+			}
+			if (!string.IsNullOrEmpty(m_savePath))
+			{
+				m_fileWriter.WriteToFile(m_savePath);
+			}
+			if (m_onLoadSuccess != null)
+			{
+				m_onLoadSuccess(this);
+			}
 
 		}
 	}

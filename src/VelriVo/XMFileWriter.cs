@@ -32,6 +32,13 @@ namespace VelriVo
 
 		public void Update()
 		{
+			WriteToStream();
+		}
+
+		public void WriteToFile(string path)
+		{
+			WriteToStream();
+			File.WriteAllBytes(path, m_memoryStream.ToArray());
 		}
 
 		public void WriteToStream()
@@ -51,8 +58,10 @@ namespace VelriVo
 					writeInfo = m_writeList[index];
 					m_memoryStream.Seek(writeInfo.writeBegin, SeekOrigin.Begin);
 					m_memoryStream.Write(writeInfo.bytes, 0, (int)writeInfo.byteLenth);
+					XMBytesPool.RecycleBytes(writeInfo.bytes);
 				}
 			}
+			m_writeList.Clear();
 		}
 		public void Dispose()
 		{
