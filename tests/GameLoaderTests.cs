@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -31,7 +32,6 @@ public class GameLoaderTests
                 Assert.True(Frames.RunUntil(() => Asked(cdn).Contains("step=111")));
                 Assert.Equal(cdn.Version, File.ReadAllText(m_localPath + "/Dll/version"));
                 Assert.True(File.Exists(m_localPath + "/Loading/" + cdn.Version));
-                CloseWhatLauncherLeftOpen();
                 Assert.Equal(CdnServer.Pack(new[] { DriverDll }), File.ReadAllBytes(m_localPath + "/Dll/" + cdn.Version));
                 Assert.Null(loader.gameObject.GetComponent<GameLoader>());
                 Assert.Equal("Driver", loader.gameObject.GetComponent<MonoBehaviour>().GetType().Name);
@@ -66,11 +66,33 @@ public class GameLoaderTests
         {
             GameLoader first = Start(server.Url);
             Assert.True(Frames.RunUntil(() => first.gameObject.GetComponent<GameLoader>() == null));
-            CloseWhatLauncherLeftOpen();
             GameLoader second = Start(server.Url);
             Assert.True(Frames.RunUntil(() => second.gameObject.GetComponent<GameLoader>() == null));
             Assert.Equal(3, versions);
             Assert.Single(Asked(cdn).Split('\n'), path => path == "/Dll/" + cdn.Version);
+        }
+    }
+
+    [Fact]
+    public void ATruncatedPackageIsDownloadedAgainAndOnlyTheWholeOneIsLaunched()
+    {
+        CdnServer cdn = new CdnServer(new[] { DriverDll });
+        byte[] package = XLoader.LZMAUtils.CompressBytesLZMA(CdnServer.Pack(new[] { DriverDll }));
+        int packages = 0;
+        using (LocalServer server = new LocalServer(context =>
+        {
+            if (context.Request.Url.AbsolutePath == "/Dll/" + cdn.Version && Interlocked.Increment(ref packages) == 1)
+            {
+                LocalServer.Reply(context, 200, package.Take(package.Length / 2).ToArray());
+                return;
+            }
+            cdn.Handle(context);
+        }))
+        {
+            GameLoader loader = Start(server.Url);
+            Assert.True(Frames.RunUntil(() => loader.gameObject.GetComponent<GameLoader>() == null));
+            Assert.Equal(2, packages);
+            Assert.Equal(CdnServer.Pack(new[] { DriverDll }), File.ReadAllBytes(m_localPath + "/Dll/" + cdn.Version));
         }
     }
 
@@ -113,14 +135,6 @@ public class GameLoaderTests
         JaldetecPathDefine.LocalPath = m_localPath;
         FenneVanApi.API = root + CdnServer.StatsPath;
         return Player.LoadBootScene(false);
-    }
-
-    // Launcher leaves the package's stream (opened unshared) for the collector to close; until
-    // then the file cannot be opened again.
-    private static void CloseWhatLauncherLeftOpen()
-    {
-        GC.Collect();
-        GC.WaitForPendingFinalizers();
     }
 
     private static string Asked(CdnServer cdn)

@@ -35,6 +35,25 @@ public class VelriVoTests
     }
 
     [Fact]
+    public void DownloadsAFileServedWithoutALength()
+    {
+        byte[] file = new byte[3000];
+        new System.Random(5).NextBytes(file);
+        using (LocalServer server = new LocalServer(context =>
+        {
+            context.Response.SendChunked = true;
+            context.Response.OutputStream.Write(file, 0, file.Length);
+        }))
+        {
+            string savePath = Path.Combine(Frames.TempDir(), "game.bytes");
+            XMByteLoader loaded = null;
+            new XMByteLoader().Load(server.Url + "/game.bytes", savePath, loader => loaded = loader);
+            Assert.True(Frames.RunUntil(() => loaded != null));
+            Assert.Equal(file, File.ReadAllBytes(savePath));
+        }
+    }
+
+    [Fact]
     public void NotFoundFailsAndWritesNoFile()
     {
         using (LocalServer server = new LocalServer(context => LocalServer.Reply(context, 404, new byte[0])))

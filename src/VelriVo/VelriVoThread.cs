@@ -58,7 +58,7 @@ namespace VelriVo
 			{
 				return 1;
 			}
-			if (m_fileSize != 0)
+			if (m_fileSize > 0)
 			{
 				return (float)m_downLoadSize / m_fileSize;
 
@@ -119,6 +119,7 @@ namespace VelriVo
 				if (status < 200 || status >= 300)
 				{
 					m_errorCode = res.StatusCode;
+					res.Close();
 					OnHttpError("Http请求返回错误：" + m_errorCode);
 					OnLoadingError();
 					return;
@@ -188,7 +189,7 @@ namespace VelriVo
 
 		private void Download()
 		{
-			if (!m_supportBKT)
+			if (!m_supportBKT && m_fileSize >= 0)
 			{
 				m_fileDatas = new byte[m_fileSize];
 			}
@@ -221,6 +222,12 @@ namespace VelriVo
 					m_downLoadSize += result;
 					Thread.Sleep(SLEEP_TIME);
 
+				}
+				else if (m_fileSize < 0)
+				{
+					//服务器未给出长度, 读到流结束即完成
+					m_fileSize = m_downLoadSize;
+					break;
 				}
 				else
 				{

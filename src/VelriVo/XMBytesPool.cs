@@ -10,9 +10,9 @@ namespace VelriVo
 
 		public static byte[] GetBytes()
 		{
-			if (m_bytesList.Count > 0)
+			lock (m_bytesList)
 			{
-				lock (m_bytesList)
+				if (m_bytesList.Count > 0)
 				{
 					byte[] bytes = m_bytesList[m_bytesList.Count - 1];
 					m_bytesList.RemoveAt(m_bytesList.Count - 1);

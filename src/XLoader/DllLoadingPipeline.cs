@@ -116,7 +116,12 @@ namespace XLoader
             }
 
             LZMAUtils.DecompressFileLZMA(tmpVersionPath, dllVersionPath);
-
+            if (!string.IsNullOrEmpty(LZMAUtils.LastDecompressFileErrorMsg))
+            {
+                //包不完整, 重新下载
+                OnDllLoadError(loader);
+                return;
+            }
 
             File.WriteAllText(dllMd5File, m_dllVersion);
 
@@ -143,6 +148,7 @@ namespace XLoader
                     driverType = ass.GetType("Driver");
                 }
             }
+            dllFileStream.Close();
 
             if (driverType == null)
             {

@@ -58,14 +58,16 @@ namespace XLoader
 
         public static void DecompressFileLZMA(string inFile, string outFile)
         {
+            FileStream input = null;
+            FileStream output = null;
             try
             {
 
                 LastDecompressFileErrorMsg = string.Empty;
                 Decoder coder = new Decoder();
 
-                FileStream input = new FileStream(inFile, FileMode.Open);
-                FileStream output = new FileStream(outFile, FileMode.Create);
+                input = new FileStream(inFile, FileMode.Open);
+                output = new FileStream(outFile, FileMode.Create);
 
                 // Read the decoder properties
                 byte[] properties = new byte[5];
@@ -85,6 +87,14 @@ namespace XLoader
             catch (Exception e)
             {
                 LastDecompressFileErrorMsg = e.ToString();
+                if (output != null)
+                {
+                    output.Close();
+                }
+                if (input != null)
+                {
+                    input.Close();
+                }
             }
 
         }

@@ -40,7 +40,7 @@ namespace XLoader
         {
             int stringByteLength = ReadInt();
             byte[] stringBytes = new byte[stringByteLength];
-            m_stream.Read(stringBytes, 0, stringByteLength);
+            ReadBytes(stringBytes, stringByteLength);
 
             return encoding.GetString(stringBytes);
         }
@@ -51,7 +51,7 @@ namespace XLoader
             int fileByteLength = ReadInt();
 
             byte[] fileBytes = new byte[fileByteLength];
-            m_stream.Read(fileBytes, 0, fileByteLength);
+            ReadBytes(fileBytes, fileByteLength);
 
             return fileBytes;
 
@@ -60,8 +60,23 @@ namespace XLoader
         public int ReadInt()
         {
             byte[] intBytes = m_intBytes;
-            m_stream.Read(intBytes, 0, 4);
+            ReadBytes(intBytes, 4);
             return (int)(intBytes[0] | intBytes[1] << 8 | intBytes[2] << 16 | intBytes[3] << 24);
+        }
+
+        //一次Read可能读不满, 读到够数或流结束
+        private void ReadBytes(byte[] bytes, int length)
+        {
+            int read = 0;
+            while (read < length)
+            {
+                int count = m_stream.Read(bytes, read, length - read);
+                if (count <= 0)
+                {
+                    break;
+                }
+                read += count;
+            }
         }
     }
     public class PackageFile
