@@ -77,7 +77,8 @@ public class GameLoaderTests
     public void ATruncatedPackageIsDownloadedAgainAndOnlyTheWholeOneIsLaunched()
     {
         CdnServer cdn = new CdnServer(new[] { DriverDll });
-        byte[] package = XLoader.LZMAUtils.CompressBytesLZMA(CdnServer.Pack(new[] { DriverDll }));
+        byte[] unpacked = CdnServer.Pack(new[] { DriverDll });
+        byte[] package = XLoader.LZMAUtils.CompressBytesLZMA(unpacked);
         int packages = 0;
         using (LocalServer server = new LocalServer(context =>
         {
@@ -92,7 +93,7 @@ public class GameLoaderTests
             GameLoader loader = Start(server.Url);
             Assert.True(Frames.RunUntil(() => loader.gameObject.GetComponent<GameLoader>() == null));
             Assert.Equal(2, packages);
-            Assert.Equal(CdnServer.Pack(new[] { DriverDll }), File.ReadAllBytes(m_localPath + "/Dll/" + cdn.Version));
+            Assert.Equal(unpacked, File.ReadAllBytes(m_localPath + "/Dll/" + cdn.Version));
         }
     }
 

@@ -19,28 +19,21 @@ public class VelriVoTests
         new GameObject("game").AddComponent<Game>();
     }
 
-    [Fact]
-    public void DownloadsAFileWholeIntoItsSavePath()
+    // A server that gives no length sends the file in chunks until the stream ends.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void DownloadsAFileWholeIntoItsSavePath(bool withoutALength)
     {
         byte[] file = new byte[5000];
         new System.Random(3).NextBytes(file);
-        using (LocalServer server = new LocalServer(context => LocalServer.Reply(context, 200, file)))
-        {
-            string savePath = Path.Combine(Frames.TempDir(), "game.bytes");
-            XMByteLoader loaded = null;
-            new XMByteLoader().Load(server.Url + "/game.bytes", savePath, loader => loaded = loader);
-            Assert.True(Frames.RunUntil(() => loaded != null));
-            Assert.Equal(file, File.ReadAllBytes(savePath));
-        }
-    }
-
-    [Fact]
-    public void DownloadsAFileServedWithoutALength()
-    {
-        byte[] file = new byte[3000];
-        new System.Random(5).NextBytes(file);
         using (LocalServer server = new LocalServer(context =>
         {
+            if (!withoutALength)
+            {
+                LocalServer.Reply(context, 200, file);
+                return;
+            }
             context.Response.SendChunked = true;
             context.Response.OutputStream.Write(file, 0, file.Length);
         }))
