@@ -68,6 +68,7 @@ public class GameLoaderTests
             Assert.True(Frames.RunUntil(() => first.gameObject.GetComponent<GameLoader>() == null));
             GameLoader second = Start(server.Url);
             Assert.True(Frames.RunUntil(() => second.gameObject.GetComponent<GameLoader>() == null));
+            Assert.True(Frames.RunUntil(() => Steps(cdn, 110) == 2 && Steps(cdn, 111) == 1));
             Assert.Equal(3, versions);
             Assert.Single(Asked(cdn).Split('\n'), path => path == "/Dll/" + cdn.Version);
         }
@@ -92,6 +93,7 @@ public class GameLoaderTests
         {
             GameLoader loader = Start(server.Url);
             Assert.True(Frames.RunUntil(() => loader.gameObject.GetComponent<GameLoader>() == null));
+            Assert.True(Frames.RunUntil(() => Steps(cdn, 111) == 1));
             Assert.Equal(2, packages);
             Assert.Equal(unpacked, File.ReadAllBytes(m_localPath + "/Dll/" + cdn.Version));
         }
@@ -136,6 +138,13 @@ public class GameLoaderTests
         JaldetecPathDefine.LocalPath = m_localPath;
         FenneVanApi.API = root + CdnServer.StatsPath;
         return Player.LoadBootScene(false);
+    }
+
+    // A step that has not landed when its server stops is resent to the next test's server, so a
+    // test that launches ends only when its steps have landed.
+    private static int Steps(CdnServer cdn, int step)
+    {
+        return Asked(cdn).Split('\n').Count(path => path.Contains("step=" + step + "&"));
     }
 
     private static string Asked(CdnServer cdn)
