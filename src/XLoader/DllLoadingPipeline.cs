@@ -58,7 +58,7 @@ namespace XLoader
                 return;
             }
 
-            ZallaRio.FenneVanApi.SendStep(110,3);
+            ZallaRio.FenneVanApi.SendStep(ZallaRio.FenneVanApi.DLL_VERSION_SUCCESS,3);
             if (File.Exists(localDllVersionFile))
             {
                 localVersion = File.ReadAllText(localDllVersionFile);
@@ -127,7 +127,7 @@ namespace XLoader
 
             ZallaRio.LoadingView.SetProgressText("更新客户端", 1);
             Launcher();
-            ZallaRio.FenneVanApi.SendStep(111,3);
+            ZallaRio.FenneVanApi.SendStep(ZallaRio.FenneVanApi.DLL_SUCCESS,3);
         }
 
         private void Launcher()
