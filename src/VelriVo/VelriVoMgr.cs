@@ -69,8 +69,7 @@ namespace VelriVo
 				m_loaderThread = null;
 			}
 
-			ThreadStart threadStart = new ThreadStart(OnThreadUpdate);
-			m_loaderThread = new Thread(threadStart);
+			m_loaderThread = new Thread(OnThreadUpdate);
 			m_loaderThread.IsBackground = true;
 			m_loaderThread.Start();
 		}

@@ -78,8 +78,7 @@ namespace VelriVo
 
 		private void Run()
 		{
-			ThreadStart threadStart = new ThreadStart(SyncStartLoad);
-			m_downloadThread = new Thread(threadStart);
+			m_downloadThread = new Thread(SyncStartLoad);
 			m_downloadThread.IsBackground = true;
 			m_downloadThread.Start();
 		}

@@ -103,7 +103,6 @@ namespace XLoader
         private void OnDllLoadSuccess(ByteLoader loader)
         {
             m_dllLoader = null;
-            byte[] cachedBytes = loader.GetBytes();
 
             string dllDir = JaldetecPathDefine.LocalPath + "/Dll";
             string tmpVersionPath = JaldetecPathDefine.LocalPath + "/Loading/" + m_dllVersion;
@@ -156,7 +155,7 @@ namespace XLoader
                 return;
             }
 
-            Component driver = ((Component)m_Mono).gameObject.AddComponent(driverType);
+            Component driver = m_Mono.gameObject.AddComponent(driverType);
 
             SetAppTag(driver, driverType, JaldetecPathDefine.Tag);
 

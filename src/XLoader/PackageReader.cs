@@ -24,16 +24,15 @@ namespace XLoader
             int fileCount = ReadInt();
 
             PackageFile fileInfo;
-            List<PackageFile> mapFiles = m_mapFile;
 
             for (int i = 0; i < fileCount; i++)
             {
                 fileInfo = new PackageFile();
                 fileInfo.filePath = ReadString();
                 fileInfo.bytesOffset = ReadInt();
-                mapFiles.Add(fileInfo);
+                m_mapFile.Add(fileInfo);
             }
-            return mapFiles;
+            return m_mapFile;
         }
 
         public string ReadString()
@@ -59,9 +58,8 @@ namespace XLoader
 
         public int ReadInt()
         {
-            byte[] intBytes = m_intBytes;
-            ReadBytes(intBytes, 4);
-            return (int)(intBytes[0] | intBytes[1] << 8 | intBytes[2] << 16 | intBytes[3] << 24);
+            ReadBytes(m_intBytes, 4);
+            return m_intBytes[0] | m_intBytes[1] << 8 | m_intBytes[2] << 16 | m_intBytes[3] << 24;
         }
 
         //一次Read可能读不满, 读到够数或流结束

@@ -29,8 +29,7 @@ namespace ZallaRio
 
         public static int GetTime()
         {
-            int time = (int)((System.DateTime.UtcNow.Ticks - FenneVanApi.UnixTimeTicks) / System.TimeSpan.TicksPerSecond);
-            return time;
+            return (int)((System.DateTime.UtcNow.Ticks - UnixTimeTicks) / System.TimeSpan.TicksPerSecond);
         }
 
         /// <summary>
