@@ -7,7 +7,7 @@ namespace VelriVo
 		private struct XMWriteInfo
 		{
 			public byte[] bytes;
-			public long byteLenth;
+			public long byteLength;
 			public long writeBegin;
 
 		}
@@ -26,7 +26,7 @@ namespace VelriVo
 		{
 			lock (m_list)
 			{
-				m_list.Add(new XMWriteInfo() { bytes = bytes, byteLenth = length, writeBegin = offset });
+				m_list.Add(new XMWriteInfo() { bytes = bytes, byteLength = length, writeBegin = offset });
 			}
 		}
 
@@ -57,7 +57,7 @@ namespace VelriVo
 				{
 					writeInfo = m_writeList[index];
 					m_memoryStream.Seek(writeInfo.writeBegin, SeekOrigin.Begin);
-					m_memoryStream.Write(writeInfo.bytes, 0, (int)writeInfo.byteLenth);
+					m_memoryStream.Write(writeInfo.bytes, 0, (int)writeInfo.byteLength);
 					XMBytesPool.RecycleBytes(writeInfo.bytes);
 				}
 			}

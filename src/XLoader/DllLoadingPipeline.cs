@@ -25,15 +25,15 @@ namespace XLoader
         public void LoadDllVersion()
         {
             //加载网络版本记录
-            string localVersioonPath = JaldetecPathDefine.LocalPath + "/Loading";
+            string localVersionPath = JaldetecPathDefine.LocalPath + "/Loading";
             string dllVersionUrl = JaldetecPathDefine.CDN + "/Dll/version";
-            if (!Directory.Exists(localVersioonPath))
+            if (!Directory.Exists(localVersionPath))
             {
-                Directory.CreateDirectory(localVersioonPath);
+                Directory.CreateDirectory(localVersionPath);
             }
             Debug.Log("LocalPath:" + JaldetecPathDefine.LocalPath);
             ByteLoader loader = new ByteLoader(m_Mono);
-            loader.Load(dllVersionUrl, localVersioonPath + "/" + VERSION, OnLoadingSuccess, OnVerLoadingError);
+            loader.Load(dllVersionUrl, localVersionPath + "/" + VERSION, OnVerLoadingSuccess, OnVerLoadingError);
             ZallaRio.LoadingView.SetProgressText("检测新版本", 0); 
 
         }
@@ -43,7 +43,7 @@ namespace XLoader
             LoadDllVersion();
         }
 
-        private void OnLoadingSuccess(ByteLoader loader)
+        private void OnVerLoadingSuccess(ByteLoader loader)
         {
             string localVersionFile = JaldetecPathDefine.LocalPath + "/Loading/"+ VERSION;
             string localDllVersionFile = JaldetecPathDefine.LocalPath + "/Dll/" +VERSION;
