@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -78,14 +77,12 @@ public class GameLoaderTests
     public void ATruncatedPackageIsDownloadedAgainAndOnlyTheWholeOneIsLaunched()
     {
         CdnServer cdn = new CdnServer(new[] { DriverDll });
-        byte[] unpacked = CdnServer.Pack(new[] { DriverDll });
-        byte[] package = XLoader.LZMAUtils.CompressBytesLZMA(unpacked);
         int packages = 0;
         using (LocalServer server = new LocalServer(context =>
         {
             if (context.Request.Url.AbsolutePath == "/Dll/" + cdn.Version && Interlocked.Increment(ref packages) == 1)
             {
-                LocalServer.Reply(context, 200, package.Take(package.Length / 2).ToArray());
+                LocalServer.Reply(context, 200, cdn.Package.Take(cdn.Package.Length / 2).ToArray());
                 return;
             }
             cdn.Handle(context);
@@ -95,7 +92,7 @@ public class GameLoaderTests
             Assert.True(Frames.RunUntil(() => loader.gameObject.GetComponent<GameLoader>() == null));
             Assert.True(Frames.RunUntil(() => Steps(cdn, 111) == 1));
             Assert.Equal(2, packages);
-            Assert.Equal(unpacked, File.ReadAllBytes(m_localPath + "/Dll/" + cdn.Version));
+            Assert.Equal(CdnServer.Pack(new[] { DriverDll }), File.ReadAllBytes(m_localPath + "/Dll/" + cdn.Version));
         }
     }
 
@@ -106,10 +103,7 @@ public class GameLoaderTests
     public void BranchButtonSetsItsRootRemovesThePickerAndStartsTheUpdate(string button, string root)
     {
         // Nothing listens here: the branch's own root and the stats are asked of this machine and fail.
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string closed = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        string closed = "http://127.0.0.1:" + LocalServer.FreePort();
         IWebProxy proxy = WebRequest.DefaultWebProxy;
         WebRequest.DefaultWebProxy = new WebProxy(closed);
         GameLoader loader = Start(closed);

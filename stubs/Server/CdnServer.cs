@@ -22,12 +22,13 @@ public class CdnServer
     // The path and query of every request, in order.
     public readonly List<string> Requests = new List<string>();
 
-    private readonly byte[] m_package;
+    // The compressed package that /Dll/<md5> serves.
+    public readonly byte[] Package;
 
     public CdnServer(IList<string> dllPaths)
     {
-        m_package = LZMAUtils.CompressBytesLZMA(Pack(dllPaths));
-        Version = string.Concat(MD5.Create().ComputeHash(m_package).Select(b => b.ToString("x2")));
+        Package = LZMAUtils.CompressBytesLZMA(Pack(dllPaths));
+        Version = string.Concat(MD5.Create().ComputeHash(Package).Select(b => b.ToString("x2")));
     }
 
     // An int count, then each file's name and the offset of its data; at each offset an int length
@@ -68,7 +69,7 @@ public class CdnServer
         }
         else if (path == "/Dll/" + Version)
         {
-            LocalServer.Reply(context, 200, m_package);
+            LocalServer.Reply(context, 200, Package);
         }
         else
         {

@@ -16,10 +16,7 @@ public sealed class LocalServer : IDisposable
     {
         if (port == 0)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = FreePort();
         }
         Url = "http://127.0.0.1:" + port;
         m_listener.Prefixes.Add(Url + "/");
@@ -39,6 +36,16 @@ public sealed class LocalServer : IDisposable
                 }
             }
         }) { IsBackground = true }.Start();
+    }
+
+    // A port on 127.0.0.1 that nothing listens on.
+    public static int FreePort()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     public static void Reply(HttpListenerContext context, int status, byte[] body)
